@@ -6,7 +6,7 @@ namespace LispExtension
     {
         public static bool Has(this PurgeOption options, PurgeOption flag)
         {
-            if (flag == PurgeOption.PurgeNull)
+            if (flag == PurgeOption.None)
             {
                 throw new System.ArgumentNullException("flag");
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Excel_Extensions;
 namespace Talraria.ExcelStream
 {
     public class ExcelReader : ExcelStream

@@ -17,7 +17,7 @@ namespace Talraria.ExcelStream
         public dynamic Application { get; private set; }
         public bool StreamEnded { get; protected set; }
         public dynamic Workbook { get; protected set; }
-        public object Worksheet { get; protected set; }
+        public dynamic Worksheet { get; protected set; }
         public ExcelStream(string fileName, string sheetName = null)
         {
             if (fileName == null)
