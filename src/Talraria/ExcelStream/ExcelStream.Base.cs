@@ -22,8 +22,6 @@ namespace Talraria.ExcelStream
         {
             if (fileName == null)
                 throw new ArgumentNullException("fileName");
-            if (!File.Exists(fileName))
-                throw new FileNotFoundException("Fichier introuvable.", fileName);
             fileName = Path.GetFullPath(fileName);
             Regex r = new Regex(@"(?i)^\.xl[st][mx]?$");
             if (!r.IsMatch(Path.GetExtension(fileName)))
@@ -42,7 +40,7 @@ namespace Talraria.ExcelStream
             {
                 try
                 {
-                    this.Application = Activator.CreateInstance(Type.GetTypeFromProgID("Excel.Application"));
+                    this.Application = Microsoft.VisualBasic.Interaction.CreateObject("Excel.Application");
                 }
                 catch
                 {
@@ -79,7 +77,8 @@ namespace Talraria.ExcelStream
                     this.Workbook.Close(false);
                     this.Workbook = null;
                 }
-                Marshal.ReleaseComObject(this.Application);
+                if (Marshal.IsComObject(this.Application))
+                    Marshal.ReleaseComObject(this.Application);
                 this.Application = null;
             }
         }
