@@ -100,6 +100,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Handle Handle => Object == null ? new Handle() : Object.Handle;
         public RXClass ObjectClass => RXObject.GetClass(Object.GetType());
 
+        public DBObject GetObject(OpenMode mode)
+        {
+            return Object;
+        }
+
         public bool Equals(ObjectId other)
         {
             return ReferenceEquals(Object, other.Object);
