@@ -50,9 +50,9 @@ namespace Tests
             Add(db.LinetypeTableId, new LinetypeTableRecord { Name = "DASHED" });
             Add(db.TextStyleTableId, new TextStyleTableRecord { Name = "Titres" });
             AddBlock("Porte");
-            AddToModelSpace(db, new Line(new Point3d(1, 1, 0), new Point3d(1, 1, 0)) { Layer = "Murs" });
-            AddToModelSpace(db, new Line(Point3d.Origin, new Point3d(2, 0, 0)) { Layer = "Murs" });
-            AddToModelSpace(db, new DBText { TextString = " " });
+            AddEntity(db, new Line(new Point3d(1, 1, 0), new Point3d(1, 1, 0)) { Layer = "Murs" });
+            AddEntity(db, new Line(Point3d.Origin, new Point3d(2, 0, 0)) { Layer = "Murs" });
+            AddEntity(db, new DBText { TextString = " " });
 
             // Block, Layer, TextStyle, LineType, EmptyText, ZeroLength: the block, then "Vide" and
             // "Bloc", the style, the linetype, the text and the zero-length line.
@@ -91,7 +91,7 @@ namespace Tests
             Add(db.LayerTableId, new LayerTableRecord { Name = "Defpoints", LinetypeObjectId = dashed });
             var style = Add(db.TextStyleTableId, new TextStyleTableRecord { Name = "Titres" });
             Add(db.TextStyleTableId, new TextStyleTableRecord { Name = "Formes", IsShapeFile = true });
-            AddToModelSpace(db, new MText { Contents = "a", TextStyleId = style });
+            AddEntity(db, new MText { Contents = "a", TextStyleId = style });
             db.Clayer = current;
             // Layer, LineType, TextStyle, DimStyle, RegApp: nothing to purge.
             Assert.Equal("0", Eval("(gc-purge " + (0x2 | 0x800 | 0x100 | 0x10 | 0x1000) + ")"));
@@ -106,11 +106,11 @@ namespace Tests
         [Fact]
         public void EmptyTextAndZeroLength()
         {
-            var text = AddToModelSpace(db, new DBText { TextString = "texte" });
-            AddToModelSpace(db, new MText { Contents = "{\\fArial|b0;\\P}" });
-            var mtext = AddToModelSpace(db, new MText { Contents = "{\\H2;a}" });
-            AddToModelSpace(db, new Arc(Point3d.Origin, 0, 0, 1));
-            var arc = AddToModelSpace(db, new Arc(Point3d.Origin, 1, 0, 1));
+            var text = AddEntity(db, new DBText { TextString = "texte" });
+            AddEntity(db, new MText { Contents = "{\\fArial|b0;\\P}" });
+            var mtext = AddEntity(db, new MText { Contents = "{\\H2;a}" });
+            AddEntity(db, new Arc(Point3d.Origin, 0, 0, 1));
+            var arc = AddEntity(db, new Arc(Point3d.Origin, 1, 0, 1));
             Assert.Equal("1", Eval("(gc-purge " + 0x8000 + ")"));
             Assert.Equal("1", Eval("(gc-purge " + 0x10000 + ")"));
             Assert.False(text.IsErased || mtext.IsErased || arc.IsErased);
@@ -134,14 +134,14 @@ namespace Tests
         [Fact]
         public void GroupsWithoutEntities()
         {
-            var line = AddToModelSpace(db, new Line(Point3d.Origin, new Point3d(1, 0, 0)));
+            var line = AddEntity(db, new Line(Point3d.Origin, new Point3d(1, 0, 0)));
             var groups = Dictionary("ACAD_GROUP");
             var kept = new Group("", true);
             groups.SetAt("Gardé", kept);
             kept.Append(line);
             var emptied = new Group("", true);
             groups.SetAt("Vidé", emptied);
-            var erased = AddToModelSpace(db, new Line(Point3d.Origin, new Point3d(2, 0, 0)));
+            var erased = AddEntity(db, new Line(Point3d.Origin, new Point3d(2, 0, 0)));
             emptied.Append(erased);
             using (var tr = db.TransactionManager.StartTransaction())
             {
@@ -158,7 +158,7 @@ namespace Tests
         {
             db.AttachXref("/tmp/plan.dwg", "Plan");
             var inserted = db.AttachXref("/tmp/fond.dwg", "Fond");
-            AddToModelSpace(db, new BlockReference(Point3d.Origin, inserted));
+            AddEntity(db, new BlockReference(Point3d.Origin, inserted));
             // Block does not take xrefs; Xref detaches the one that nothing inserts.
             Assert.Equal("0", Eval("(gc-purge 1)"));
             Assert.Equal("1", Eval("(gc-purge " + 0x20000 + ")"));

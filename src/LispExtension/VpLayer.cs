@@ -141,7 +141,7 @@ namespace LispExtension
                                 String colorName = LispFunctionHelpers.GetAsString(array[++i]);
                                 try
                                 {
-                                    lvpp.Color = Color.FromNames(colorBook, colorName);
+                                    lvpp.Color = Color.FromNames(colorName, colorBook);
                                     i += 2;
                                 }
                                 catch
@@ -159,6 +159,10 @@ namespace LispExtension
                             throw new ArgumentTypeException("fixnump or consp", array[i]);
                         }
                     }
+                    else
+                    {
+                        i++;
+                    }
                     if (array.Length > i + 3)
                     {
                         throw new TooManyArgsException();
@@ -175,6 +179,10 @@ namespace LispExtension
                             }
                             lvpp.LinetypeObjectId = lyt[lineType];
                         }
+                        else
+                        {
+                            i++;
+                        }
                         if (array.Length > i)
                         {
                             if (array[i].TypeCode != (Int32)LispDataType.Nil)
@@ -188,6 +196,10 @@ namespace LispExtension
                                 {
                                     throw new LispException("épaisseur de ligne incorrecte");
                                 }
+                            }
+                            else
+                            {
+                                i++;
                             }
                             if (array.Length > i)
                             {
@@ -288,7 +300,7 @@ namespace LispExtension
                 }
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
-                    Viewport vp = (Viewport)tr.GetObject(id, OpenMode.ForWrite);
+                    Viewport vp = (Viewport)tr.GetObject(id, OpenMode.ForRead);
                     LayerTable lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
                     LayerTableRecord ltr = (LayerTableRecord)tr.GetObject(lt[vp.Layer], OpenMode.ForRead);
                     Boolean needToRestoreLayerLockedState = ltr.IsLocked;
@@ -297,6 +309,7 @@ namespace LispExtension
                         ltr.UpgradeOpen();
                         ltr.IsLocked = false;
                     }
+                    vp.UpgradeOpen();
                     ObjectIdCollection col = new ObjectIdCollection();
                     foreach (String layerName in list)
                     {
