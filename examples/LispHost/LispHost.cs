@@ -329,7 +329,7 @@ namespace LispHost
 
         private static string Quote(string s)
         {
-            return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
+            return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") + "\"";
         }
 
         /// <summary>Runs each argument, or else each line of standard input, as one AutoLISP call.</summary>

@@ -199,7 +199,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public static class HostApplicationServices
     {
-        public static Database WorkingDatabase { get; set; }
+        private static Database working;
+
+        /// <summary>The active document's drawing, a new one at start.</summary>
+        public static Database WorkingDatabase
+        {
+            get { return working ?? ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database; }
+            set { working = value; }
+        }
     }
 
     public class Database : IDisposable
