@@ -209,7 +209,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Database : IDisposable
+    public class Database
     {
         // What AutoCAD never purges, whatever references it.
         private static readonly string[] reserved =
@@ -334,10 +334,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             xrefId.Object.IsWriteEnabled = true;
             xrefId.Object.Erase();
         }
-
-        public void Dispose()
-        {
-        }
     }
 
     public class TransactionManager
@@ -395,10 +391,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public void Commit()
-        {
-        }
-
-        public void Abort()
         {
         }
 
@@ -481,8 +473,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class DBDictionary : DBObject, IEnumerable
     {
         private readonly Dictionary<string, DBObject> entries = new Dictionary<string, DBObject>(StringComparer.OrdinalIgnoreCase);
-
-        public int Count => entries.Values.Count(e => !e.IsErased);
 
         public bool Contains(string entryName)
         {
@@ -636,7 +626,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class TextStyleTableRecord : SymbolTableRecord
     {
         public bool IsShapeFile { get; set; }
-        public string FileName { get; set; }
     }
 
     public class BlockTableRecord : SymbolTableRecord, IEnumerable

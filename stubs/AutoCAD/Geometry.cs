@@ -61,11 +61,6 @@ namespace Autodesk.AutoCAD.Geometry
             return new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         }
 
-        public static Point3d operator +(Point3d p, Vector3d v)
-        {
-            return new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
-        }
-
         public override string ToString()
         {
             return "(" + X + "," + Y + "," + Z + ")";
