@@ -239,9 +239,16 @@ namespace Excel
         private readonly Worksheet sheet;
         private readonly int lastRow;
         private readonly int lastColumn;
-        private readonly char by;
+        private readonly Taken by;
 
-        internal Range(Worksheet sheet, int row, int column, int lastRow, int lastColumn, char by = 'c')
+        internal enum Taken
+        {
+            Cells,
+            Rows,
+            Columns
+        }
+
+        internal Range(Worksheet sheet, int row, int column, int lastRow, int lastColumn, Taken by = Taken.Cells)
         {
             this.sheet = sheet;
             Row = row;
@@ -253,14 +260,14 @@ namespace Excel
 
         public int Row { get; }
         public int Column { get; }
-        public Range Rows => new Range(sheet, Row, Column, lastRow, lastColumn, 'r');
-        public Range Columns => new Range(sheet, Row, Column, lastRow, lastColumn, 'l');
-        public int Count => by == 'r' ? lastRow - Row + 1 : by == 'l' ? lastColumn - Column + 1 : (lastRow - Row + 1) * (lastColumn - Column + 1);
+        public Range Rows => new Range(sheet, Row, Column, lastRow, lastColumn, Taken.Rows);
+        public Range Columns => new Range(sheet, Row, Column, lastRow, lastColumn, Taken.Columns);
+        public int Count => by == Taken.Rows ? lastRow - Row + 1 : by == Taken.Columns ? lastColumn - Column + 1 : (lastRow - Row + 1) * (lastColumn - Column + 1);
 
         public Range this[int row, int column] => new Range(sheet, Row + row - 1, Column + column - 1, Row + row - 1, Column + column - 1);
 
         /// <summary>The i-th row (through Rows) or column (through Columns).</summary>
-        public Range this[int index] => by == 'l'
+        public Range this[int index] => by == Taken.Columns
             ? new Range(sheet, Row, Column + index - 1, lastRow, Column + index - 1)
             : new Range(sheet, Row + index - 1, Column, Row + index - 1, lastColumn);
 
