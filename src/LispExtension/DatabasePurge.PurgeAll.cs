@@ -97,6 +97,12 @@ namespace LispExtension
 
         private static int PurgeTable(Transaction tr, Database db, ObjectId tableId, Func<SymbolTableRecord, bool> filter)
         {
+            return Erase(tr, db, Records(tr, tableId, filter));
+        }
+
+        /// <summary>The records of a symbol table that the filter takes.</summary>
+        private static ObjectIdCollection Records(Transaction tr, ObjectId tableId, Func<SymbolTableRecord, bool> filter)
+        {
             var table = (SymbolTable)tr.GetObject(tableId, OpenMode.ForRead);
             var ids = new ObjectIdCollection();
             foreach (ObjectId id in table)
@@ -106,7 +112,7 @@ namespace LispExtension
                     ids.Add(id);
                 }
             }
-            return Erase(tr, db, ids);
+            return ids;
         }
 
         private static int PurgeDictionary(Transaction tr, Database db, string name)
@@ -156,15 +162,7 @@ namespace LispExtension
 
         private static int PurgeXrefs(Transaction tr, Database db)
         {
-            var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
-            var ids = new ObjectIdCollection();
-            foreach (ObjectId id in blocks)
-            {
-                if (((BlockTableRecord)tr.GetObject(id, OpenMode.ForRead)).IsFromExternalReference)
-                {
-                    ids.Add(id);
-                }
-            }
+            var ids = Records(tr, db.BlockTableId, r => ((BlockTableRecord)r).IsFromExternalReference);
             db.Purge(ids);
             foreach (ObjectId id in ids)
             {

@@ -286,7 +286,7 @@ namespace Excel
             .Where(r => r.RowNum + 1 >= Row && r.RowNum + 1 <= lastRow)
             .SelectMany(r => r.Cells.Where(c => c.ColumnIndex + 1 >= Column && c.ColumnIndex + 1 <= lastColumn)).ToList();
 
-        private ICell Cell(int row, int column)
+        internal ICell Cell(int row, int column)
         {
             var r = sheet.Sheet.GetRow(row - 1) ?? sheet.Sheet.CreateRow(row - 1);
             return r.GetCell(column - 1) ?? r.CreateCell(column - 1);
@@ -442,16 +442,15 @@ namespace Excel
         /// <summary>Links the anchor's first cell to the address; an empty cell shows the address.</summary>
         public Hyperlink Add(Range anchor, string address)
         {
-            var cell = sheet.Cells[anchor.Row, anchor.Column];
-            if (cell.Value2 == null)
+            var cell = anchor.Cell(anchor.Row, anchor.Column);
+            if (Range.GetValue(cell) == null)
             {
-                cell.Value2 = address;
+                cell.SetCellValue(address);
             }
             var link = sheet.Workbook.Book.GetCreationHelper().CreateHyperlink(HyperlinkType.Url);
             link.Address = address;
-            var c = sheet.Sheet.GetRow(anchor.Row - 1).GetCell(anchor.Column - 1);
-            c.Hyperlink = link;
-            return new Hyperlink(c);
+            cell.Hyperlink = link;
+            return new Hyperlink(cell);
         }
     }
 
