@@ -69,6 +69,15 @@ namespace Tests
                 box.AddFace(outer);
             }
             Assert.Equal(6, Regex.Matches(Brep(box), "\\(\"FACE\"").Count);
+
+            // Two boxes apart: each is a complex of its own.
+            box = new Solid3d();
+            box.AddFace(outer);
+            box.AddLump();
+            box.AddFace(outer);
+            tree = Brep(box);
+            Assert.Equal(2, Regex.Matches(tree, "\\(\"COMPLEX\"").Count);
+            Assert.Equal(2, Regex.Matches(tree, "\\(\"FACE\"").Count);
         }
 
         [Fact]

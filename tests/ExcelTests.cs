@@ -66,6 +66,7 @@ namespace Tests
                 Assert.Equal(new object[] { "b", 3.0, null }, xlr.ReadLine());
                 Assert.True(xlr.StreamEnded);
                 Assert.Null(xlr.ReadLine());
+                Assert.Equal("x", xlr.Read(1, 2));
                 Assert.Equal(1.0, xlr.Read("B2"));
                 Assert.False(xlr.StreamEnded);
                 Assert.Equal(new object[] { "nom", "x", "y" }, xlr.ReadLine(1, 1));
@@ -85,6 +86,8 @@ namespace Tests
                 Assert.Equal(new object[,] { { 1.0, 2.5 }, { 3.0, null } }, block);
                 Assert.Null(xlr.ReadRange(4, 1, 5, 3));
                 Assert.Throws<IndexOutOfRangeException>(() => xlr.ReadRange(2, 2, 1, 3));
+                Assert.Equal(new object[,] { { 2.5 } }, xlr.ReadRange(2, 3, 2, 3));
+                Assert.Equal("nom", xlr.RangeToDataTable(1, 1, 1, 1).Columns[0].ColumnName);
                 var table = xlr.RangeToDataTable(1, 1);
                 Assert.Equal("y", table.Columns[2].ColumnName);
                 Assert.Equal(2, table.Rows.Count);
@@ -106,8 +109,11 @@ namespace Tests
             {
                 xlr.SetActiveSheet("Nouvelle");
                 Assert.Equal("n", xlr.Read("B2"));
+                Assert.Equal(new object[] { null, "n" }, xlr.ReadLine(2, 1));
+                Assert.Equal(new object[,] { { "n" } }, xlr.ReadToEnd());
                 Assert.Throws<ArgumentException>(() => xlr.SetActiveSheet("Nulle"));
             }
+            Assert.Equal("((nil nil) (nil \"n\"))", Eval("(gc-XlRead \"" + path + "\" \"Nouvelle\")"));
             // An empty sheet ends the stream at once.
             using (var xlr = new ExcelReader(path, "Feuil1"))
             {
@@ -185,6 +191,7 @@ namespace Tests
             var array = table.ToArray2D();
             Assert.Equal(new object[,] { { "nom", "n" }, { "a", 1 }, { "b", 2 } }, array);
             Assert.Equal("b", array.ToDataTable().Rows[1]["nom"]);
+            Assert.Equal(2, new object[,] { { "a", "a", null }, { 1, 2, 3 } }.ToDataTable().Rows[0][1]);
 
             var path = NewFile(".xlsx");
             using (var xlw = new ExcelWriter(path, "T"))

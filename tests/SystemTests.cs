@@ -90,6 +90,8 @@ namespace Tests
             Assert.Equal("\"du texte\"", Eval("(gc-CopyToClipBoard \"du texte\")"));
             Assert.Equal("\"du texte\"", Eval("(gc-TextFromClipBoard)"));
             Assert.Equal("; erreur: Nombre d'arguments trop important", Eval("(gc-TextFromClipBoard 1)"));
+            System.Windows.Forms.Clipboard.Clear();
+            Assert.Equal("nil", Eval("(gc-TextFromClipBoard)"));
             Assert.Equal("; erreur: Type d'argument incorrect: stringp 1", Eval("(gc-CopyToClipBoard 1)"));
         }
     }

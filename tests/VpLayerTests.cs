@@ -46,6 +46,8 @@ namespace Tests
             Assert.True(!Frozen(walls) && Frozen(doors));
             Assert.Equal("T", Eval("(gc-VpThawAll " + vp + ")"));
             Assert.False(Frozen(doors));
+            Assert.Equal("nil", Eval("(gc-VpFreeze " + vp + " \"Murs,Portes\")"));
+            Assert.True(Frozen(walls) && Frozen(doors));
             // The viewport's layer is put back locked.
             Assert.True(frames.IsLocked);
         }

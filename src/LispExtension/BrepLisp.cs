@@ -174,7 +174,6 @@ namespace LispExtension
                         res.Add(new TypedValue((int)LispDataType.ListEnd));
                     }
                     res.Add(new TypedValue((int)LispDataType.ListEnd));
-                    break;
                 }
 
                 trans.Commit();

@@ -46,11 +46,13 @@ namespace LispExtension
         {
             switch ((LispDataType)tv.TypeCode)
             {
+                case LispDataType.Double:
                 case LispDataType.Int16:
+                case LispDataType.Int32:
                     return Convert.ToDouble(tv.Value);
 
                 default:
-                    throw new ArgumentTypeException("shortp", tv);
+                    throw new ArgumentTypeException("numberp", tv);
             }
         }
 

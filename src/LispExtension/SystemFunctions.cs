@@ -36,7 +36,7 @@ namespace LispExtension
                     {
                         throw new TooManyArgsException();
                     }
-                    return Clipboard.GetData(DataFormats.Text).ToString();
+                    return Clipboard.GetData(DataFormats.Text)?.ToString();
                 }
             );
         }

@@ -85,7 +85,7 @@ namespace LispExtension
             return LispFunctionHelpers.CatchApply<TypedValue>(resbuf, (ResultBuffer innerResbuf) =>
             {
                 Int32 i = 0;
-                if (Application.Version.Major < 17 && Application.Version.Minor < 1)
+                if (Application.Version < new Version(17, 1))
                 {
                     throw new LispException("fonction uniquement accessible à partir de AutoCAD 2008");
                 }
@@ -123,9 +123,9 @@ namespace LispExtension
                             Point3d rgb = LispFunctionHelpers.GetAsPoint3d(array[i++]);
                             try
                             {
-                                Byte r = (Byte)(rgb.X);
-                                Byte g = (Byte)(rgb.Y);
-                                Byte b = (Byte)(rgb.Z);
+                                Byte r = checked((Byte)(rgb.X));
+                                Byte g = checked((Byte)(rgb.Y));
+                                Byte b = checked((Byte)(rgb.Z));
                                 lvpp.Color = Color.FromRgb(r, g, b);
                             }
                             catch
@@ -236,7 +236,7 @@ namespace LispExtension
         {
             return LispFunctionHelpers.CatchApply<TypedValue>(resbuf, (ResultBuffer innerResbuf) =>
             {
-                if (Application.Version.Major  < 17 && Application.Version.Minor < 1)
+                if (Application.Version < new Version(17, 1))
                 {
                     throw new LispException("fonction uniquement accessible à partir de AutoCAD 2008");
                 }
@@ -285,7 +285,7 @@ namespace LispExtension
                 List<String> list = new List<String>();
                 if (array.Length == 2)
                 {
-                    list.Add(LispFunctionHelpers.GetAsString(array[1]));
+                    list.AddRange(LispFunctionHelpers.GetAsString(array[1]).Split(','));
                 }
                 else if (array[1].TypeCode == (Int32)LispDataType.ListBegin)
                 {

@@ -1,6 +1,7 @@
 // Stand-in for AutoCAD's boundary representation (Autodesk.AutoCAD.BoundaryRepresentation) and
 // its modeler entities: AutoCAD cannot run here. A region, solid or surface keeps its faces as
-// they are given, each face its boundary loops, each loop its edges' curves; Brep reads them back.
+// they are given, in lumps (the Brep's complexes), each face its boundary loops, each loop its
+// edges' curves; Brep reads them back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,12 +12,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public abstract class BrepEntity : Entity
     {
-        internal List<Curve3d[][]> Faces { get; } = new List<Curve3d[][]>();
+        internal List<List<Curve3d[][]>> Lumps { get; } = new List<List<Curve3d[][]>> { new List<Curve3d[][]>() };
 
-        /// <summary>Adds a face: its exterior loop first, then its interior loops.</summary>
+        /// <summary>Adds a face to the last lump: its exterior loop first, then its interior loops.</summary>
         public void AddFace(params Curve3d[][] loops)
         {
-            Faces.Add(loops);
+            Lumps[Lumps.Count - 1].Add(loops);
+        }
+
+        /// <summary>Starts a lump apart from the others (a complex of the Brep); later faces go into it.</summary>
+        public void AddLump()
+        {
+            Lumps.Add(new List<Curve3d[][]>());
         }
     }
 
@@ -58,8 +65,7 @@ namespace Autodesk.AutoCAD.BoundaryRepresentation
     {
         public Brep(Entity entity)
         {
-            var faces = ((BrepEntity)entity).Faces.Select(f => new Face(f));
-            Complexes = new[] { new Complex(new[] { new Shell(faces.ToArray()) }) };
+            Complexes = ((BrepEntity)entity).Lumps.Select(l => new Complex(new[] { new Shell(l.Select(f => new Face(f)).ToArray()) })).ToArray();
         }
 
         public IEnumerable<Complex> Complexes { get; }

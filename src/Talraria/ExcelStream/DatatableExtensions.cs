@@ -42,7 +42,9 @@ namespace Talraria.ExcelStream
                 int rj = 0;
                 for (int c = c0; c <= c1; c++)
                 {
-                    dataTable.Columns.Add(array[r0, c]?.ToString(), typeof(object));
+                    string columnName = array[r0, c]?.ToString();
+                    // A title already taken leaves the column its default name.
+                    dataTable.Columns.Add(columnName != null && dataTable.Columns.Contains(columnName) ? null : columnName, typeof(object));
                 }
 
                 for (int r = r0 + 1; r <= r1; r++)

@@ -17,6 +17,7 @@ namespace Talraria.ExcelStream
             }
             catch
             {
+                Dispose();
                 throw new InvalidOperationException(string.Format("Impossible d'ouvrir le ficher '{0}'",fileName));
             }
 
@@ -33,14 +34,15 @@ namespace Talraria.ExcelStream
                 }
                 catch
                 {
+                    Dispose();
                     throw new ArgumentException(string.Format("La feuille '{0}' n'existe pas.", sheetName));
                 }
             }
 
             //シートの容量を計算
             var xlRange = Worksheet.UsedRange;
-            _numColumns = xlRange.Columns.Count;
-            _numRows = xlRange.Rows.Count;
+            _numColumns = xlRange.Column + xlRange.Columns.Count - 1;
+            _numRows = xlRange.Row + xlRange.Rows.Count - 1;
 
             //最初の値がnulの場合(または空白)、ストリーム終了フラグをつける
             if (_numRows == 1 && _numColumns == 1)
@@ -60,8 +62,8 @@ namespace Talraria.ExcelStream
                 Worksheet = Workbook.Worksheets[sheetName];
                 StreamEnded = false;
                 var xlRange = Worksheet.UsedRange;
-                _numColumns = xlRange.Columns.Count;
-                _numRows = xlRange.Rows.Count;
+                _numColumns = xlRange.Column + xlRange.Columns.Count - 1;
+                _numRows = xlRange.Row + xlRange.Rows.Count - 1;
                 _columnIndex = 1;
                 _rowIndex = 1;
                 if (_numRows == 1 && _numColumns == 1)
@@ -115,6 +117,7 @@ namespace Talraria.ExcelStream
         {
             _rowIndex = row;
             _columnIndex = column;
+            StreamEnded = false;
 
             return Read();
         }
@@ -174,6 +177,7 @@ namespace Talraria.ExcelStream
         {
             _rowIndex = row;
             _columnIndex = column;
+            StreamEnded = false;
 
             return ReadLine();
         }
@@ -184,7 +188,7 @@ namespace Talraria.ExcelStream
         /// </summary>
         public object[,] ReadToEnd()
         {
-            return Base0((object[,])Worksheet.UsedRange.Value2);
+            return Base0(AsArray(Worksheet.UsedRange.Value2));
         }
 
         /// <summary>
@@ -208,7 +212,7 @@ namespace Talraria.ExcelStream
             if (_numRows < startRow || _numColumns < startCol)
                 return null;
 
-            return Base0((object[,])Worksheet.Range[Worksheet.Cells[startRow, startCol], Worksheet.Cells[endRow, endCol]].Value2);
+            return Base0(AsArray(Worksheet.Range[Worksheet.Cells[startRow, startCol], Worksheet.Cells[endRow, endCol]].Value2));
         }
 
         /// <summary>
@@ -230,7 +234,7 @@ namespace Talraria.ExcelStream
             if (_numRows < startRow || _numColumns < startCol)
                 return null;
 
-            return ((object[,])Worksheet.Range[Worksheet.Cells[startRow, startCol], Worksheet.Cells[endRow, endCol]].Value2).ToDataTable();
+            return ((object[,])AsArray(Worksheet.Range[Worksheet.Cells[startRow, startCol], Worksheet.Cells[endRow, endCol]].Value2)).ToDataTable();
         }
 
         /// <summary>

@@ -111,5 +111,14 @@ namespace Talraria.ExcelStream
             }
             return output;
         }
+        //'Value2' of a single cell is its value, not an array: a 1-based array of that one value.
+        protected static object[,] AsArray(object value2)
+        {
+            if (value2 is object[,])
+                return (object[,])value2;
+            object[,] output = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+            output[1, 1] = value2;
+            return output;
+        }
     }
 }

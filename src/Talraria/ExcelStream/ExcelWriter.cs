@@ -16,6 +16,7 @@ namespace Talraria.ExcelStream
                 }
                 catch
                 {
+                    Dispose();
                     throw new InvalidOperationException(
                         string.Format("Impossible d'ouvrir le ficher '{0}'", fileName));
                 }
