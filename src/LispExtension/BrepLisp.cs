@@ -45,15 +45,15 @@ namespace LispExtension
                 foreach (var complex in brep.Complexes)
                 {
                     res.Add(new TypedValue((int)LispDataType.ListBegin));
-                    res.Add(new TypedValue(5005, "COMPLEX"));
+                    res.Add(new TypedValue((int)LispDataType.Text, "COMPLEX"));
                     foreach (var shell in complex.Shells)
                     {
                         res.Add(new TypedValue((int)LispDataType.ListBegin));
-                        res.Add(new TypedValue(5005, shell.ShellType.ToString().ToUpper()));
+                        res.Add(new TypedValue((int)LispDataType.Text, shell.ShellType.ToString().ToUpper()));
                         foreach (var face in shell.Faces)
                         {
                             res.Add(new TypedValue((int)LispDataType.ListBegin));
-                            res.Add(new TypedValue(5005, "FACE"));
+                            res.Add(new TypedValue((int)LispDataType.Text, "FACE"));
                             BoundaryLoop[] loops = null;
                             try
                             {
@@ -62,7 +62,7 @@ namespace LispExtension
                             catch
                             {
                                 res.Add(new TypedValue((int)LispDataType.ListBegin));
-                                res.Add(new TypedValue(5005, "LOOPUNBOUNDED"));
+                                res.Add(new TypedValue((int)LispDataType.Text, "LOOPUNBOUNDED"));
                                 res.Add(new TypedValue((int)LispDataType.ListEnd));
                             }
                             if (loops != null)
@@ -70,7 +70,7 @@ namespace LispExtension
                                 foreach (var boundaryLoop in loops)
                                 {
                                     res.Add(new TypedValue((int)LispDataType.ListBegin));
-                                    res.Add(new TypedValue(5005, boundaryLoop.LoopType.ToString().ToUpper()));
+                                    res.Add(new TypedValue((int)LispDataType.Text, boundaryLoop.LoopType.ToString().ToUpper()));
 
                                     Edge[] edges = null;
                                     try
