@@ -17,7 +17,7 @@ namespace LispExtension
                 var tvArray = LispFunctionHelpers.GetAsArray(rb, 3, 4);
 
                 string flt = LispFunctionHelpers.GetAsString(tvArray[2]);
-                int multiselect = tvArray.Length == 4 && tvArray[3].TypeCode != (int)LispDataType.Nil ? 1 : 0;
+                bool multiselect = tvArray.Length == 4 && tvArray[3].TypeCode != (int)LispDataType.Nil;
 
                 using (var dlg = new OpenFileDialog())
                 {
@@ -25,12 +25,12 @@ namespace LispExtension
                     dlg.InitialDirectory = LispFunctionHelpers.GetAsString(tvArray[1]);
                     dlg.Filter = flt == "" ? "Tous (*.*)|*.*" : flt;
                     dlg.FilterIndex = 1;
-                    dlg.Multiselect = multiselect != 0;
+                    dlg.Multiselect = multiselect;
                     if (dlg.ShowDialog() == DialogResult.OK)
                     {
-                        if (multiselect != 0)
+                        if (multiselect)
                         {
-                            return new ResultBuffer(dlg.FileNames.Select<string, TypedValue>(f => new TypedValue((int)LispDataType.Text, f)).ToArray());
+                            return new ResultBuffer(dlg.FileNames.Select(f => new TypedValue((int)LispDataType.Text, f)).ToArray());
                         }
                         return new ResultBuffer(new TypedValue((int)LispDataType.Text, dlg.FileName));
                     }

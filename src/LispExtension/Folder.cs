@@ -15,8 +15,8 @@ namespace LispExtension
             {
                 var tvArray = LispFunctionHelpers.GetAsArray(rb, 2, 3);
 
-                int newFolderButton =
-                    tvArray.Length == 3 && tvArray[2].TypeCode != (int)LispDataType.Nil ? 1 : 0;
+                bool newFolderButton =
+                    tvArray.Length == 3 && tvArray[2].TypeCode != (int)LispDataType.Nil;
 
                 string description = LispFunctionHelpers.GetAsString(tvArray[0]);
                 string selectedPath = LispFunctionHelpers.GetAsString(tvArray[1]);
@@ -24,7 +24,7 @@ namespace LispExtension
                 using (var dlg = new FolderBrowserDialog())
                 {
                     dlg.Description = description;
-                    dlg.ShowNewFolderButton = newFolderButton != 0;
+                    dlg.ShowNewFolderButton = newFolderButton;
                     dlg.RootFolder = Environment.SpecialFolder.Desktop;
                     dlg.SelectedPath = selectedPath;
                     if (dlg.ShowDialog() == DialogResult.OK)
