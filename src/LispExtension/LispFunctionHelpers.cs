@@ -160,11 +160,11 @@ namespace LispExtension
         /// A nil at index gives an empty array. With no matching end, everything after index is
         /// returned.
         /// </summary>
-        public static Autodesk.AutoCAD.DatabaseServices.TypedValue[] GetListContent(this Autodesk.AutoCAD.DatabaseServices.TypedValue[] args, int index)
+        public static TypedValue[] GetListContent(this TypedValue[] args, int index)
         {
             if (args[index].IsNil())
             {
-                return new Autodesk.AutoCAD.DatabaseServices.TypedValue[0];
+                return new TypedValue[0];
             }
             switch ((LispDataType)args[index].TypeCode)
             {
@@ -189,19 +189,19 @@ namespace LispExtension
             }
         }
 
-        public static Autodesk.AutoCAD.DatabaseServices.TypedValue[] GetAsArray(this Autodesk.AutoCAD.DatabaseServices.ResultBuffer resbuf)
+        public static TypedValue[] GetAsArray(this ResultBuffer resbuf)
         {
             // The only limit is an upper bound of Int32.MaxValue, so any count is allowed,
             // including none.
             return GetAsArray(resbuf, 0, Int32.MaxValue);
         }
 
-        public static Autodesk.AutoCAD.DatabaseServices.TypedValue[] GetAsArray(this Autodesk.AutoCAD.DatabaseServices.ResultBuffer resbuf, int length)
+        public static TypedValue[] GetAsArray(this ResultBuffer resbuf, int length)
         {
             return GetAsArray(resbuf, length, length);
         }
 
-        public static Autodesk.AutoCAD.DatabaseServices.TypedValue[] GetAsArray(this Autodesk.AutoCAD.DatabaseServices.ResultBuffer resbuf, int minLength, int maxLength)
+        public static TypedValue[] GetAsArray(this ResultBuffer resbuf, int minLength, int maxLength)
         {
             if (minLength < 0)
             {
@@ -221,7 +221,7 @@ namespace LispExtension
                 }
                 else
                 {
-                    return new Autodesk.AutoCAD.DatabaseServices.TypedValue[0];
+                    return new TypedValue[0];
                 }
             }
             var args = resbuf.AsArray();
@@ -258,7 +258,7 @@ namespace LispExtension
             {
                 Application.ShowAlertDialog(e.Message);
                 throw;
-            };
+            }
         }
 
     }
