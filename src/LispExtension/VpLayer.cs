@@ -39,7 +39,7 @@ namespace LispExtension
         /// Équivalent à: (command "_-layer" "vp" "t" "*" "")
         /// </summary>
         [LispFunction("gc-VpThawAll")]
-        public TypedValue VpThawall(ResultBuffer resbuf)
+        public TypedValue VpThawAll(ResultBuffer resbuf)
         {
             return LispFunctionHelpers.CatchApply<TypedValue>(resbuf, (ResultBuffer innerResbuf) =>
             {
