@@ -103,10 +103,9 @@ namespace Talraria.ExcelStream
             object[,] output = new object[d1, d2];
             for (int i = 0; i < d1; i++)
             {
-                var s = i + 1;
                 for (int j = 0; j < d2; j++)
                 {
-                    output[i, j] = source[s, j+1];
+                    output[i, j] = source[i + 1, j + 1];
                 }
             }
             return output;

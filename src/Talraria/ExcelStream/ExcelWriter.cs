@@ -316,20 +316,20 @@ namespace Talraria.ExcelStream
             for (int c = 0; c < table.Columns.Count; c++)
             {
                 Type type = table.Columns[c].DataType;
-                string value = null;
+                string numberFormat = null;
                 if (type == typeof(string))
                 {
-                    value = "@";
+                    numberFormat = "@";
                 }
                 else if (type == typeof(int) || type == typeof(double))
                 {
-                    value = "0";
+                    numberFormat = "0";
                 }
-                if (value != null)
+                if (numberFormat != null)
                 {
                     dynamic r = Worksheet.Range[Worksheet.Cells[startRow + 1, startCol + c],
                                                 Worksheet.Cells[startRow + numRows,     startCol + c]];
-                    r.NumberFormat = value;
+                    r.NumberFormat = numberFormat;
                 }
             }
             range = Worksheet.Range[Worksheet.Cells[startRow, startCol],
